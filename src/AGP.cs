@@ -872,7 +872,7 @@ namespace EW
 
 					string ivar0 = src;  // proj language name
 					if (CreateLangFile("@lang_" + ivar0, "Creating language file " + ivar0 + "...", "Create language file", 
-						AGPVars.LanguageFolder + "\\"+ src, lang_dir, ivar0, testrun, Project.MultiLanguage, false)) cnt++;
+						AGPVars.LanguageFolder + Path.DirectorySeparatorChar + src, lang_dir, ivar0, testrun, Project.MultiLanguage, false)) cnt++;
 
 					if (CopyLocaleFile(sLang, testrun)) cnt++;
 

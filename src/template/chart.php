@@ -1,0 +1,2 @@
+<?php // Chart {{ChartName}} of table {{TblName}}
+$chart = ["id" => "{{ChartVar}}", "table" => "{{TblVar}}"]; ?>

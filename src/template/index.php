@@ -1,0 +1,2 @@
+<?php // {{ProjVar}}: start page
+header("Location: default.php"); ?>
