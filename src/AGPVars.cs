@@ -46,7 +46,7 @@ namespace EW
 		public int ShowStatus3(string title, string msg, string buttons) {
 			int retval = -1;
 			Form dlg = new Form { Text = title, AutoSize = true, AutoSizeMode = AutoSizeMode.GrowAndShrink, FormBorderStyle = FormBorderStyle.FixedDialog, StartPosition = FormStartPosition.CenterParent };
-			FlowLayoutPanel pnl = new FlowLayoutPanel { AutoSize = true, FlowDirection = FlowDirection.TopDown, Padding = new Padding(10) };
+			FlowLayoutPanel pnl = new FlowLayoutPanel { AutoSize = true, FlowDirection = FlowDirection.TopDown, WrapContents = false, Padding = new Padding(10) };
 			pnl.Controls.Add(new Label { Text = msg, AutoSize = true, MaximumSize = new Size(400, 0) });
 			string[] captions = buttons.Split(',');
 			for (int i = 0; i < captions.Length; i++) {
