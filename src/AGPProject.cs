@@ -31,9 +31,9 @@ namespace EW
 		public string DefaultLanguageFile { get; set; } = string.Empty;
 
 		public AGPDatabase DB = new AGPDatabase();
-		public List<AGPLinkDatabase> LinkDBs = new List<AGPLinkDatabase>();
-		public List<AGProperty> Properties = new List<AGProperty>();
-		public List<AGPControl> Controls = new List<AGPControl>();
+		public List<AGPLinkDatabase> LinkDBs;
+		public List<AGProperty> Properties;
+		public List<AGPControl> Controls;
 		public AGPControlList ControlList = new AGPControlList();
 		public AGPLanguage Language = new AGPLanguage();
 		public AGPControl CurrentCtrl;
@@ -47,36 +47,27 @@ namespace EW
 			foreach (XmlNode TblNode in root.SelectNodes("Database/Table")) {
 				AGPTable Tbl = new AGPTable();
 				common.LoadNodeAtts(Tbl, TblNode);
-				foreach (XmlNode node in TblNode.SelectNodes("Field")) {
-					AGPField Fld = new AGPField();
-					common.LoadNodeAtts(Fld, node);
-					Tbl._Fields.Add(Fld);
-				}
-				foreach (XmlNode node in TblNode.SelectNodes("Chart")) {
-					AGPChart Chart = new AGPChart();
-					common.LoadNodeAtts(Chart, node);
-					Tbl._Charts.Add(Chart);
-				}
+				Tbl._Fields = LoadList<AGPField>(TblNode, "Field");
+				Tbl._Charts = LoadList<AGPChart>(TblNode, "Chart");
 				DB._Tables.Add(Tbl);
 			}
-			foreach (XmlNode node in root.SelectNodes("LinkDatabase")) {
-				AGPLinkDatabase linkDB = new AGPLinkDatabase();
-				common.LoadNodeAtts(linkDB, node);
-				LinkDBs.Add(linkDB);
-			}
-			foreach (XmlNode node in root.SelectNodes("Property")) {
-				AGProperty ap = new AGProperty();
-				common.LoadNodeAtts(ap, node);
-				Properties.Add(ap);
-			}
+			LinkDBs = LoadList<AGPLinkDatabase>(root, "LinkDatabase");
+			Properties = LoadList<AGProperty>(root, "Property");
 
 			// Controls of the template
 			Doc.Load(Path.Combine(AGPVars.TemplateFolder, "control.xml"));
-			foreach (XmlNode node in Doc.DocumentElement.SelectNodes("control")) {
-				AGPControl Ctrl = new AGPControl();
-				common.LoadNodeAtts(Ctrl, node);
-				Controls.Add(Ctrl);
+			Controls = LoadList<AGPControl>(Doc.DocumentElement, "control");
+		}
+
+		// One object loaded from each node of the path
+		private static List<T> LoadList<T>(XmlNode parent, string path) where T : new() {
+			List<T> list = new List<T>();
+			foreach (XmlNode node in parent.SelectNodes(path)) {
+				T obj = new T();
+				common.LoadNodeAtts(obj, node);
+				list.Add(obj);
 			}
+			return list;
 		}
 
 		public int ControlCount {
