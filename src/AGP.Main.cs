@@ -150,8 +150,9 @@ namespace EW
 		// holds (for a table, GenTableUnit decides)
 		private int GenControlScripts(string types, string prefix, bool testrun, bool addToList = false, AGPTable Tbl = null) {
 			int cnt = 0;
+			string[] typeList = types.Split(',');
 			foreach (AGPControl Ctrl in Project.Controls) {
-				if (!types.Split(',').Contains(Ctrl.CtrlType)) continue;
+				if (!typeList.Contains(Ctrl.CtrlType)) continue;
 				Project.CurrentCtrl = Ctrl;
 				if (Tbl != null ? GenTableUnit(Tbl, Ctrl.CtrlID, Ctrl.CtrlType, Ctrl.CtrlCond) : CheckCond(Ctrl.CtrlCond))
 					cnt += GenScript(Ctrl, prefix + Ctrl.CtrlID, testrun, addToList);
