@@ -277,10 +277,10 @@ namespace EW
 							wrkvar = ivar;
 						}
 						// Only FldVar is rewritten to "x_" plus the prefixed name, and FldParm
-						// keeps its value. The unprefixed FldParm is what goes into tlist, so a
-						// later duplicate field is checked against the original name.
+						// keeps its value. The prefixed name is what goes into tlist, so a
+						// later duplicate field is checked against it.
 						if (ivar != Fld.FldParm) Fld.FldVar = "x_" + ivar;
-						wrkvar = Fld.FldParm;
+						wrkvar = ivar;
 						tlist.Add(wrkvar);
 					}
 				}	
@@ -404,7 +404,7 @@ namespace EW
 			string dbName = common.GetFileName(srcPath);
 
 			if (!string.IsNullOrEmpty(dbPath)) // dbPath relative path
-				destFolder = PathCombine(destFolder, dbPath);
+				destFolder = common.ProperFolderName(PathCombine(destFolder, dbPath));
 
 			dbDest = destFolder + dbName;
 

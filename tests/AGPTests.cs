@@ -104,11 +104,11 @@ namespace EW.Tests
 
 		[Fact]
 		public void DatabasesAreCopiedUnlessUnticked() {
-			AGP agp = Open(Table + "</Database><LinkDatabase DBID='L' DBType='SQLITE' DBPhyPath='l.db' /><LinkDatabase DBID='U' DBType='ACCESS' DBPhyPath='u.mdb' /><Database>",
-				string.Empty, "DBType='SQLITE' DBPhyPath='a.db'", "a.db", "l.db", "u.mdb");
+			AGP agp = Open(Table + "</Database><LinkDatabase DBID='L' DBType='SQLITE' DBPhyPath='l.db' DBPath='~/data' /><LinkDatabase DBID='U' DBType='ACCESS' DBPhyPath='u.mdb' /><Database>",
+				string.Empty, "DBType='SQLITE' DBPhyPath='a.db'", "a.db", "l.db", "u.mdb", "out/data/keep");
 			Member<AGPProject>(agp, "Project").ControlList.Item("@u").ItemGen = false;
 			Generate(agp);
-			Assert.True(File.Exists(Out("a.db")) && File.Exists(Out("l.db")));
+			Assert.True(File.Exists(Out("a.db")) && File.Exists(Out("data/l.db")));
 			Assert.False(File.Exists(Out("u.mdb")));
 		}
 
