@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
-using System.IO.IsolatedStorage;
 using System.Windows.Forms;
 using System.IO;
 using System.Reflection;
 using System.Xml;
-using System.Drawing.Imaging;
 using System.Linq;
 
 namespace EW
@@ -183,7 +181,7 @@ namespace EW
 			// Loaded tables are ordered so generated ones come first; OrderBy is stable, so file
 			// order is kept within each group. A generated table keeps its variable name, and a
 			// clashing non-generated table is the one that gets a leading underscore.
-			List<AGPTable> Tbls = ((List<AGPTable>)Project.DB._Tables.FindAll(x => x.TblLoaded)).OrderBy(y => y.TblGen? 0 : 1).ToList();
+			List<AGPTable> Tbls = Project.DB._Tables.FindAll(x => x.TblLoaded).OrderBy(y => y.TblGen? 0 : 1).ToList();
 			
 			int idx = 0;
 			string TableVar = string.Empty;
@@ -206,7 +204,7 @@ namespace EW
 			if (CheckCtrl) {
 
 				// Check whether Tbl variable is the same as control variable
-				Tbls = ((List<AGPTable>)Project.DB._Tables.FindAll(x => x.TblGen && x.TblVar.Contains("_")));
+				Tbls = Project.DB._Tables.FindAll(x => x.TblGen && x.TblVar.Contains("_"));
 				List<string> list1 = new List<string>();
 				foreach (AGPControl Ctrl in Project.Controls) {
 					if ((Ctrl.CtrlType == "table" || Ctrl.CtrlType == "report") && Ctrl.CtrlTagExt == "") list1.Add(Ctrl.CtrlID);
