@@ -175,7 +175,6 @@ namespace EW
 		private void CheckTblVar(bool CheckCtrl = false) {
 			List<string> rootlist = new List<string>();
 			List<string> tlist = new List<string>();
-			string wrkvar = string.Empty;
 			StringComparison cmptype = StringComparison.CurrentCulture;
 
 			// Loaded tables are ordered so generated ones come first; OrderBy is stable, so file
@@ -183,18 +182,15 @@ namespace EW
 			// clashing non-generated table is the one that gets a leading underscore.
 			List<AGPTable> Tbls = Project.DB._Tables.FindAll(x => x.TblLoaded).OrderBy(y => y.TblGen? 0 : 1).ToList();
 			
-			int idx = 0;
 			string TableVar = string.Empty;
 
 			// Check table variable
 			foreach (AGPTable Tbl in Tbls) {
-				idx = 0;
 				TableVar = Tbl.TblVar;
 				// The comparison is culture-sensitive but case-sensitive, so "Orders" and "orders"
 				// do not count as a clash. If "T" and "_T" are both taken, a third table named T
 				// becomes "__T".
 				while (rootlist.Exists(v => v.Equals(TableVar, cmptype))) {
-					idx++;
 					TableVar = "_" + TableVar;
 				}	
 				if (TableVar != Tbl.TblVar) Tbl.TblVar = TableVar;
@@ -219,7 +215,6 @@ namespace EW
 					if (!string.IsNullOrEmpty(Found)) rootlist.Remove(Found);
 
 					bool exitprog = false;
-					idx = 1;
 					while (!exitprog) {
 						bool checknext = false;
 						foreach (string s in list1) {
@@ -231,7 +226,6 @@ namespace EW
 								// match is left.
 								if (TableVar.Equals(t + "_" + s, cmptype)) {
 									TableVar = "_" + TableVar;
-									idx++;
 									checknext = true;
 									break;
 								}
@@ -250,36 +244,28 @@ namespace EW
 			// Check field variable
 			foreach (AGPTable Tbl in Project.DB._Tables) {
 				if (Tbl.TblLoaded && (Tbl.TblGen || !string.IsNullOrEmpty(Tbl.TblSysGenUnits))) {
-					idx = 0;tlist.Clear();
+					tlist.Clear();
 					foreach (AGPChart Chart in Tbl._Charts) {
 						string ivar = Chart.ChartVar;
-						wrkvar = ivar;
 						// Chart and field names share one list per table. A field named like a
 						// chart therefore gets a prefixed variable as well.
-						while (tlist.Exists(v => v.Equals(wrkvar, cmptype))) {
-							idx++;
+						while (tlist.Exists(v => v.Equals(ivar, cmptype))) {
 							ivar = "_" + ivar;
-							wrkvar = ivar;
 						}
 						if (ivar != Chart.ChartVar) Chart.ChartVar = ivar; // catch changes
-						wrkvar = Chart.ChartVar;
-						tlist.Add(wrkvar);
+						tlist.Add(Chart.ChartVar);
 					}
 
 					foreach (AGPField Fld in Tbl._Fields) {
 						string ivar = Fld.FldParm;
-						wrkvar = ivar;
-						while (tlist.Exists(v => v.Equals(wrkvar, cmptype))) {
-							idx++;
+						while (tlist.Exists(v => v.Equals(ivar, cmptype))) {
 							ivar = "_" + ivar;
-							wrkvar = ivar;
 						}
 						// Only FldVar is rewritten to "x_" plus the prefixed name, and FldParm
 						// keeps its value. The prefixed name is what goes into tlist, so a
 						// later duplicate field is checked against it.
 						if (ivar != Fld.FldParm) Fld.FldVar = "x_" + ivar;
-						wrkvar = ivar;
-						tlist.Add(wrkvar);
+						tlist.Add(ivar);
 					}
 				}	
 			}
@@ -416,8 +402,7 @@ namespace EW
 
 					if (!string.IsNullOrEmpty(destFolder) && !Directory.Exists(Path.GetFullPath(destFolder))) {
 
-						int mb_res = 0;
-						mb_res = AGPVars.STATUS.ShowStatus3("Folder does not exist",
+						int mb_res = AGPVars.STATUS.ShowStatus3("Folder does not exist",
 							"Destination folder '" + destFolder + "' for database '" + dbName + "' does not exist.\r\n\r\nDo you want to create it?", 
 							"Yes,No");
 
@@ -703,7 +688,6 @@ namespace EW
 		
 		// Create output folders
 		private void CreateOutputFolders() {
-			string outfile = string.Empty;
 			for (int i = 1; i <= Project.ControlCount; i++) {
 				AGPControl Folder = Project.ControlItem(i);
 				// OutDSN is called only for what it does to each output folder; its return value
@@ -713,7 +697,7 @@ namespace EW
 					!string.IsNullOrEmpty(Folder.CtrlOFolder) && 
 					Folder.CtrlOFolder != "_security" &&
 					!Folder.CtrlOFolderJson.Contains("{"))
-					outfile = OutDSN(Folder.CtrlOFolder);
+					OutDSN(Folder.CtrlOFolder);
 			}
 		}
 
@@ -868,9 +852,8 @@ namespace EW
 					string sLang = lang_id_array[rdIndex];
 					src = AGPVars.doublequote(sFile, 0);
 
-					string ivar0 = src;  // proj language name
-					if (CreateLangFile("@lang_" + ivar0, "Creating language file " + ivar0 + "...", "Create language file", 
-						AGPVars.LanguageFolder + Path.DirectorySeparatorChar + src, lang_dir, ivar0, testrun, Project.MultiLanguage, false)) cnt++;
+					if (CreateLangFile("@lang_" + src, "Creating language file " + src + "...", "Create language file", 
+						AGPVars.LanguageFolder + Path.DirectorySeparatorChar + src, lang_dir, src, testrun, Project.MultiLanguage, false)) cnt++;
 
 					if (CopyLocaleFile(sLang, testrun)) cnt++;
 
@@ -901,7 +884,6 @@ namespace EW
 				Conf.SetAttribute("author", "Example Software Ltd.");
 				Doc.AppendChild(Conf);
 
-				string projid = Project.ProjID;
 				string relprj = Project.AppRelatedProject;
 				string relid = string.Empty;
 				if (!string.IsNullOrEmpty(relprj)) {
@@ -921,7 +903,7 @@ namespace EW
 				}
 
 				XmlElement prj = Doc.CreateElement(string.Empty, "project", string.Empty);
-				prj.SetAttribute("id", projid);
+				prj.SetAttribute("id", Project.ProjID);
 				prj.SetAttribute("file", AGPVars.ProjectFileName);
 				prj.SetAttribute("name", Project.ProjVar);
 				prj.SetAttribute("product", AGPVars.ProductName);
