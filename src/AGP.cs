@@ -72,8 +72,8 @@ namespace EW
 				if (testrun) {
 					cnt += CopySource(testrun, 0); // Copy source files - testrun
 				} else {
-					int cnt0 = CopySource(true, 0);
-					cnt += CopySource(testrun, cnt0); // Copy source files
+					int srcCount = CopySource(true, 0);
+					cnt += CopySource(testrun, srcCount); // Copy source files
 					ShowProgress(0);
 				}
 			
@@ -201,9 +201,9 @@ namespace EW
 
 				// Check whether Tbl variable is the same as control variable
 				Tbls = Project.DB._Tables.FindAll(x => x.TblGen && x.TblVar.Contains("_"));
-				List<string> list1 = new List<string>();
+				List<string> ctrlIds = new List<string>();
 				foreach (AGPControl Ctrl in Project.Controls) {
-					if ((Ctrl.CtrlType == "table" || Ctrl.CtrlType == "report") && Ctrl.CtrlTagExt == "") list1.Add(Ctrl.CtrlID);
+					if ((Ctrl.CtrlType == "table" || Ctrl.CtrlType == "report") && Ctrl.CtrlTagExt == "") ctrlIds.Add(Ctrl.CtrlID);
 				}
 
 				foreach (AGPTable Tbl in Tbls) {
@@ -214,10 +214,10 @@ namespace EW
 					// ends.
 					if (!string.IsNullOrEmpty(Found)) rootlist.Remove(Found);
 
-					bool exitprog = false;
-					while (!exitprog) {
+					bool exitloop = false;
+					while (!exitloop) {
 						bool checknext = false;
-						foreach (string s in list1) {
+						foreach (string s in ctrlIds) {
 							foreach (string t in rootlist) {
 								// A generated table variable that contains "_" is renamed when it
 								// equals another table's variable joined by "_" to a table or
@@ -234,7 +234,7 @@ namespace EW
 								break;
 							}
 						}
-						if (!checknext) exitprog = true;
+						if (!checknext) exitloop = true;
 					}
 					if (TableVar != Tbl.TblVar) Tbl.TblVar = TableVar;
 					rootlist.Add(TableVar);
@@ -501,20 +501,20 @@ namespace EW
 				// may hold alternatives separated by "|", combined with OR. For example,
 				// "table/TblType/eq/TABLE|VIEW" is true for either type.
 				string[] arrList = str.Split(',');
-				foreach (string arrCond0 in arrList) {
+				foreach (string condItem in arrList) {
 
-					string arrCond_ = arrCond0.Trim();
+					string cond = condItem.Trim();
 
 					bool is_function = false;
 					// The "function/" prefix is 9 characters long. After it, the type part names a
 					// static method on the condition class, and the property part gives the type
 					// the result is converted to.
-					if (arrCond_.Length > 9 && arrCond_.Substring(0,9).ToLowerInvariant() == "function/") {
-						arrCond_ = arrCond_.Substring(9).Trim();
+					if (cond.Length > 9 && cond.Substring(0,9).ToLowerInvariant() == "function/") {
+						cond = cond.Substring(9).Trim();
 						is_function = true;
 					}
 
-					string[] arrCond = arrCond_.Split('/');
+					string[] arrCond = cond.Split('/');
 
 					retval = false;
 					// A condition with fewer than four parts, or an unknown object type, counts as
@@ -606,17 +606,17 @@ namespace EW
 
 						if (!retval) {
 
-							foreach (string tVal0 in tVal) {
+							foreach (string val in tVal) {
 
 								if (retval) break;
 
 								if (is_function) {
-									conVal = common.cData(tVal0, objProp);
+									conVal = common.cData(val, objProp);
 								} else if (objType.ToLowerInvariant() == "ctrl") {
-									conVal = common.NoQuote(tVal0);
+									conVal = common.NoQuote(val);
 
 								} else {
-									conVal = common.cData(tVal0, objPropType);
+									conVal = common.cData(val, objPropType);
 								}
 
 								switch (objCond.ToLowerInvariant()) {
@@ -739,7 +739,7 @@ namespace EW
 
 			string src = string.Empty;
 			string srcFile = Project.ProjID + ".xml";
-			string outfile2;
+			string logoFile;
 
 			if (testrun) {
 				Project.ControlList.Add("@config", srcFile, true, "Create project config file");
@@ -755,9 +755,9 @@ namespace EW
 
 					string outfolder = Project.AppRootFolder.Trim();
 
-					string idx0 = Project.ProjVar + GetFolderByID("_security");
+					string securityFolder = Project.ProjVar + GetFolderByID("_security");
 
-					outfolder = common.ProperFolderName(outfolder) + common.ProperFolderName(idx0);
+					outfolder = common.ProperFolderName(outfolder) + common.ProperFolderName(securityFolder);
 					common.ForceFolder(outfolder);
 					// A blank index.php is written into the security folder next to the config
 					// file.
@@ -776,9 +776,9 @@ namespace EW
 
 			// Copy css file
 			if (!string.IsNullOrEmpty(Project.CSS)) {
-				string name1 = common.GetFileName(Project.CSS);
-				string f2 = GetFolderByID("_css");
-				srcFile = OutDSN(f2, name1, testrun);
+				string cssName = common.GetFileName(Project.CSS);
+				string cssFolder = GetFolderByID("_css");
+				srcFile = OutDSN(cssFolder, cssName, testrun);
 				if (Project.CSS != srcFile) {
 					if (testrun) {
 						Project.ControlList.Add("@cssfile", srcFile, true, "Copy user CSS");
@@ -789,7 +789,7 @@ namespace EW
 						bool b = true;
 						if (Project.ControlList.ItemExist("@cssfile")) b = Project.ControlList.Item("@cssfile").ItemGen;
 						if (b && File.Exists(Project.CSS)) {
-							AGPVars.STATUS.SendMessage("Copying css " + name1 + "...\r\n");
+							AGPVars.STATUS.SendMessage("Copying css " + cssName + "...\r\n");
 							// Copy
 							File.Copy(Project.CSS, srcFile, true);
 							WriteGenLog(srcFile);
@@ -812,14 +812,14 @@ namespace EW
 					cnt++;
 				} else {
 					
-					string f2 = GetFolderByID("_images");
-					outfile2 = OutDSN(f2, srcFile, testrun);
+					string imagesFolder = GetFolderByID("_images");
+					logoFile = OutDSN(imagesFolder, srcFile, testrun);
 
 					bool b = true;
 					if (Project.ControlList.ItemExist("@logo")) b = Project.ControlList.Item("@logo").ItemGen;
 					if (b) {
 						AGPVars.STATUS.SendMessage("Copying logo...\r\n");
-						System.IO.File.Copy(src, outfile2, true);
+						System.IO.File.Copy(src, logoFile, true);
 						UpdateProgress();
 					}
 				}
@@ -839,7 +839,7 @@ namespace EW
 			if (Project.MultiLanguage) langFile = Project.LanguageFiles; else langFile = Project.DefaultLanguageFile;
 			if (!string.IsNullOrEmpty(langFile)) {
 
-				string[] sArray = langFile.Split(',');
+				string[] lang_file_array = langFile.Split(',');
 				string lang_dir = GetFolderByID("_language");
 
 				string[] lang_id_array = langFile.Split(',');
@@ -847,8 +847,8 @@ namespace EW
 					lang_id_array[i] = Project.Language.GetFileId(lang_id_array[i]);
 				}
 
-				for (int rdIndex = 0; rdIndex < sArray.Length; rdIndex++) {
-					var sFile = sArray[rdIndex];
+				for (int rdIndex = 0; rdIndex < lang_file_array.Length; rdIndex++) {
+					var sFile = lang_file_array[rdIndex];
 					string sLang = lang_id_array[rdIndex];
 					src = AGPVars.doublequote(sFile, 0);
 
