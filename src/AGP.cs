@@ -68,7 +68,7 @@ namespace EW
 					cnt += GenDB(linkDB, testrun);
 
 				// On a real run, a test pass is made first to get the number of source files. That
-				// number is then passed to the real copy, presumably as a base for its progress.
+				// number is then passed to the real copy as the base for its progress.
 				if (testrun) {
 					cnt += CopySource(testrun, 0); // Copy source files - testrun
 				} else {
